@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class AICarItem
+{
+	public List<AIInputParams.AIDriverBehaviour> AIDriversList;
+}

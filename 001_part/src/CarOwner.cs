@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class CarOwner : MonoBehaviour
+{
+	public string CarModelName;
+
+	public string CarReadableName;
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class ControlAudioVolume : MonoBehaviour
+{
+	public enum AudioType
+	{
+		Music,
+		SFX
+	}
+
+	public AudioType audioType;
+
+	public void SetVolume(float volume)
+	{
+		base.audio.volume = volume;
+	}
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public enum AudioTypeJava
+{
+	Music,
+	SFX
+}
+
+public class ControlAudioVolumeJava : MonoBehaviour
+{
+	public AudioTypeJava audioType;
+
+	public void SetVolume(float volume)
+	{
+		base.audio.volume = volume;
+	}
+}
