@@ -1,6 +1,8 @@
 // The start: plays Unity's part for the game's scripts. It builds in code the objects a level would hold,
 // runs the player loop, gives the input a player or a device would, and prints what the scripts do.
 using System;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 
 public static class Program
@@ -10,6 +12,8 @@ public static class Program
 	public static void Main(string[] args)
 	{
 		Cube();
+		DragStrip();
+		BrakeTest();
 	}
 
 	private static void Run(float seconds)
@@ -40,5 +44,80 @@ public static class Program
 			Run(1f);
 			Console.WriteLine("cube angle: {0:F1}", AngleZ(rotator.transform));
 		}
+	}
+
+	// A car as the drag strip holds it: the root with its driver, and a child whose child holds the collider.
+	private static AI4EdyVehiclePhysics Car(string model, float z)
+	{
+		GameObject root = new GameObject(model);
+		root.transform.position = new Vector3(0f, 0f, z);
+		CarOwner owner = root.AddComponent<CarOwner>();
+		owner.CarModelName = model;
+		owner.CarReadableName = model + " (z " + z + ")";
+		root.AddComponent<Rigidbody>();
+		AI4EdyVehiclePhysics driver = root.AddComponent<AI4EdyVehiclePhysics>();
+		root.AddComponent<FollowCone>().a4evp = driver;
+		GameObject body = new GameObject(model + " body");
+		body.transform.parent = root.transform;
+		GameObject hit = new GameObject(model + " hit");
+		hit.transform.parent = body.transform;
+		hit.transform.position = root.transform.position;
+		hit.AddComponent<BoxCollider>();
+		bool loaded = AIDriversBehaviorsData.LoadDriversData(driver);
+		Console.WriteLine("{0}: drivers loaded {1}, {2} drivers", model, loaded, driver.AI.AIDriversList.Count);
+		return driver;
+	}
+
+	private static AllCarsTests Gate(string name, float z)
+	{
+		GameObject gate = new GameObject(name);
+		gate.transform.position = new Vector3(0f, 0f, z);
+		BoxCollider box = gate.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(20f, 10f, 4f);
+		return gate.AddComponent<AllCarsTests>();
+	}
+
+	private static void PrintNewestLog()
+	{
+		FileInfo log = new DirectoryInfo(Application.dataPath + "/.CarsData").GetFiles().OrderBy(f => f.LastWriteTimeUtc).Last();
+		Console.WriteLine(log.Name + ": " + File.ReadAllText(log.FullName));
+	}
+
+	private static void DragStrip()
+	{
+		Console.WriteLine("== Drag strip");
+		PlayerLoop.NewLevel();
+		AICarItem item = new AICarItem { AIDriversList = new AIInputParams().AIDriversList };
+		item.AIDriversList.Add(new AIInputParams.AIDriverBehaviour());
+		Console.WriteLine("asset from an AI car item: {0} drivers", AIDriversBehaviorsData.CreateInputData(item).AIDriversList.Count);
+		new GameObject("Session").AddComponent<GameSessionManager>();
+		AI4EdyVehiclePhysics[] cars = { Car("GT3", 0f), Car("Rally", -20f) };
+		Gate("Gate 1 (100 m)", 100f);
+		Gate("Gate 2 (400 m)", 400f).lastTrigger = true;
+		Gate("Gate 100 km/h", 50f).Trigger100KM = true;
+		while (cars.Any(c => c.transform.position.z < 420f))
+		{
+			PlayerLoop.Frame(Step);
+		}
+		Console.WriteLine("after the last gate, stop mode: " + string.Join(", ", cars.Select(c => c.name + " " + c.DrageRaceMode)));
+		PrintNewestLog();
+	}
+
+	private static void BrakeTest()
+	{
+		Console.WriteLine("== Brake test");
+		PlayerLoop.NewLevel();
+		new GameObject("Session").AddComponent<GameSessionManager>();
+		AI4EdyVehiclePhysics[] cars = { Car("GT3", 0f), Car("Rally", -20f) };
+		Gate("Brake at 100 km/h", 0f).ApplyBrakeON = 100f;
+		do
+		{
+			PlayerLoop.Frame(Step);
+		}
+		while (cars.Any(c => c.DrageRaceMode != 2 || c.rigidbody.velocity.magnitude > 0f));
+		GUILayout.Click("Save To JSON");
+		PlayerLoop.Frame(Step);
+		PrintNewestLog();
 	}
 }

@@ -27,6 +27,10 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj)
 		{
+			if (!obj)
+			{
+				return;
+			}
 			obj.destroyed = true;
 			if (obj is Component component)
 			{

@@ -1,0 +1,115 @@
+using System.IO;
+using System.Linq;
+using LitJson;
+using UnityEngine;
+using Xunit;
+
+public class CarTests : Level
+{
+	private static readonly string LogFolder = Application.dataPath + "/.CarsData";
+
+	public CarTests()
+	{
+		new GameObject("Session").AddComponent<GameSessionManager>();
+		if (Directory.Exists(LogFolder))
+		{
+			Directory.Delete(LogFolder, true);
+		}
+	}
+
+	private static AI4EdyVehiclePhysics Car(string model, float z)
+	{
+		GameObject root = new GameObject(model);
+		root.transform.position = new Vector3(0f, 0f, z);
+		root.AddComponent<CarOwner>().CarModelName = model;
+		root.AddComponent<Rigidbody>();
+		AI4EdyVehiclePhysics driver = root.AddComponent<AI4EdyVehiclePhysics>();
+		root.AddComponent<FollowCone>().a4evp = driver;
+		GameObject body = new GameObject("body");
+		body.transform.parent = root.transform;
+		GameObject hit = new GameObject("hit");
+		hit.transform.parent = body.transform;
+		hit.transform.position = root.transform.position;
+		hit.AddComponent<BoxCollider>();
+		return driver;
+	}
+
+	private static AllCarsTests Gate(string name, float z)
+	{
+		GameObject gate = new GameObject(name);
+		gate.transform.position = new Vector3(0f, 0f, z);
+		BoxCollider box = gate.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(20f, 10f, 4f);
+		return gate.AddComponent<AllCarsTests>();
+	}
+
+	private static string Log(string prefix)
+	{
+		return File.ReadAllText(Directory.GetFiles(LogFolder, prefix + "*").Single());
+	}
+
+	[Fact]
+	public void PresetsFallBackToDefaultDriversAsCopies()
+	{
+		File.WriteAllText(Application.dataPath + "/Resources/AIInputData/TestModelDrivers.json", "{\"AIDriversList\": [{}, {}, {}]}");
+		AI4EdyVehiclePhysics own = Car("TestModel", 0f);
+		AI4EdyVehiclePhysics first = Car("NoPresetModel", 0f);
+		AI4EdyVehiclePhysics second = Car("NoPresetModel", 0f);
+
+		Assert.True(AIDriversBehaviorsData.LoadDriversData(own));
+		Assert.Equal(3, own.AI.AIDriversList.Count);
+		Assert.True(AIDriversBehaviorsData.LoadDriversData(first));
+		Assert.Equal(2, first.AI.AIDriversList.Count);
+		first.AI.AIDriversList.Clear();
+		Assert.True(AIDriversBehaviorsData.LoadDriversData(second));
+		Assert.Equal(2, second.AI.AIDriversList.Count);
+
+		AICarItem item = new AICarItem { AIDriversList = second.AI.AIDriversList };
+		Assert.Same(item.AIDriversList, AIDriversBehaviorsData.CreateInputData(item).AIDriversList);
+	}
+
+	[Fact]
+	public void GatesLogEachCarAndTheLastGateStopsItAndWritesTheLog()
+	{
+		AI4EdyVehiclePhysics front = Car("Front", 0f);
+		AI4EdyVehiclePhysics back = Car("Back", -20f);
+		Gate("A", 50f);
+		Gate("B", 40f).Trigger100KM = true;
+		Gate("C", 150f).lastTrigger = true;
+		Run(6.3f);
+
+		Assert.Equal(2, front.DrageRaceMode);
+		Assert.Equal(0, back.DrageRaceMode);
+		AllCarsTests.Trigger[] log = JsonMapper.ToObject<AllCarsTests.Trigger[]>(Log("20"));
+		Assert.Equal(new[] { "A", "B", "C" }, log.Select(t => t.TriggerName));
+		AllCarsTests.CarsTrigger[] gate = log[0].carsTriggers;
+		Assert.Equal(new[] { "Front", "Back" }, gate.Select(c => c.CarModelName));
+		Assert.True(gate[0].CarTime > 3f && gate[0].CarTime < gate[1].CarTime);
+		Assert.True(gate[0].CarSpeed > 90f && gate[0].CarSpeed < gate[1].CarSpeed);
+		Assert.Equal("Front", log[2].carsTriggers.Single().CarModelName);
+		Assert.True(log[2].carsTriggers[0].CarSpeed > gate[0].CarSpeed);
+
+		AllCarsTests.CarsTrigger[] speed = log[1].carsTriggers;
+		Assert.Equal(new[] { "Back", "Front" }, speed.Select(c => c.CarModelName).OrderBy(n => n));
+		Assert.All(speed, c => Assert.True(c.CarSpeed >= 100f && c.CarSpeed < 110f));
+	}
+
+	[Fact]
+	public void BrakeTestMeasuresTheStopAndTheButtonWritesIt()
+	{
+		AI4EdyVehiclePhysics car = Car("Braker", 0f);
+		Gate("Brake", 0f).ApplyBrakeON = 100f;
+		Run(3.4f);
+		Assert.Equal(0, car.DrageRaceMode);
+		Run(0.2f);
+		Assert.Equal(2, car.DrageRaceMode);
+		Run(4f);
+
+		GUILayout.Click("Save To JSON");
+		PlayerLoop.Frame(Step);
+		JsonData brake = JsonMapper.ToObject(Log("Brake"))[0];
+		Assert.Equal("Braker", (string)brake["CarModelName"]);
+		Assert.InRange((double)brake["BrakeDistance"], 30.0, 50.0);
+	}
+}
