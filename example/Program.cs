@@ -14,6 +14,7 @@ public static class Program
 		Cube();
 		DragStrip();
 		BrakeTest();
+		VolumesAndBoost();
 	}
 
 	private static void Run(float seconds)
@@ -119,5 +120,40 @@ public static class Program
 		GUILayout.Click("Save To JSON");
 		PlayerLoop.Frame(Step);
 		PrintNewestLog();
+	}
+
+	private static GameObject Sound(string name)
+	{
+		GameObject sound = new GameObject(name);
+		sound.AddComponent<AudioSource>();
+		return sound;
+	}
+
+	private static void VolumesAndBoost()
+	{
+		Console.WriteLine("== Saved volumes and boost");
+		PlayerLoop.NewLevel();
+		WizardManager wizard = new GameObject("Wizard").AddComponent<WizardManager>();
+		wizard.Profile.MusicVolume = 0.3f;
+		wizard.Profile.SFXVolume = 0.8f;
+		Sound("Music").AddComponent<ControlAudioVolume>().audioType = ControlAudioVolume.AudioType.Music;
+		Sound("SFX").AddComponent<ControlAudioVolume>().audioType = ControlAudioVolume.AudioType.SFX;
+		Sound("Music (Java)").AddComponent<ControlAudioVolumeJava>().audioType = AudioTypeJava.Music;
+		Sound("SFX (Java)").AddComponent<ControlAudioVolumeJava>().audioType = AudioTypeJava.SFX;
+		new GameObject("Audio on start").AddComponent<AdjustAudioOnStart>();
+		PlayerLoop.Frame(Step);
+		foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)))
+		{
+			Console.WriteLine("{0} volume: {1}", source.name, source.volume);
+		}
+
+		Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+		camera.gameObject.AddComponent<Animation>().AddClip(new AnimationClip(), "NosEffect");
+		ApplyBoosteffect boost = new GameObject("Boost").AddComponent<ApplyBoosteffect>();
+		boost.Boost(camera);
+		Console.WriteLine("boost: NosEffect playing " + camera.animation.IsPlaying("NosEffect"));
+		Run(1f);
+		boost.Booststop();
+		Console.WriteLine("boost stopped: NosEffect playing " + camera.animation.IsPlaying("NosEffect"));
 	}
 }
