@@ -15,6 +15,7 @@ public static class Program
 		DragStrip();
 		BrakeTest();
 		VolumesAndBoost();
+		Steering();
 	}
 
 	private static void Run(float seconds)
@@ -155,5 +156,65 @@ public static class Program
 		Run(1f);
 		boost.Booststop();
 		Console.WriteLine("boost stopped: NosEffect playing " + camera.animation.IsPlaying("NosEffect"));
+	}
+
+	// The receiver of the wheel's double tap.
+	private class Horn : MonoBehaviour
+	{
+		private void Honk()
+		{
+			Console.WriteLine("double tap: honk");
+		}
+	}
+
+	// As NGUI does: the touch position, then the message to the touched object.
+	private static void Touch(UISteering wheel, string message, object value, float x, float y)
+	{
+		UICamera.lastTouchPosition = new Vector2(x, y);
+		wheel.gameObject.SendMessage(message, value);
+		PlayerLoop.Frame(Step);
+	}
+
+	private static void Steering()
+	{
+		Console.WriteLine("== Steering wheel");
+		PlayerLoop.NewLevel();
+		UICamera.currentCamera = new GameObject("UI Camera").AddComponent<Camera>();
+		UISteering wheel = new GameObject("Steering").AddComponent<UISteering>();
+		wheel.target = new GameObject("Wheel").transform;
+		wheel.target.position = new Vector3(100f, 100f, 0f);
+		UIWidget knob = new GameObject("Knob").AddComponent<UIWidget>();
+		wheel.widgetsToFade = new[] { wheel.target.gameObject.AddComponent<UIWidget>(), knob };
+		wheel.widgetsToCenter = new[] { knob.transform };
+		wheel.centerOnPress = false;
+		wheel.doubleTapMessageTarget = new GameObject("Horn").AddComponent<Horn>().gameObject;
+		wheel.doubleTabMethodeName = "Honk";
+		Run(2f);
+		Console.WriteLine("widgets faded, alpha {0}", knob.color.a);
+
+		Touch(wheel, "OnPress", true, 100f, 150f);
+		foreach (int angle in new[] { 10, 20, 30, 40, 50, 60, 70, 80, 90, 70, 50, 30, 10, -10, -30 })
+		{
+			float radians = angle * MathF.PI / 180f;
+			Vector2 previous = UICamera.lastTouchPosition;
+			float x = 100f + 50f * MathF.Sin(radians);
+			float y = 100f + 50f * MathF.Cos(radians);
+			Touch(wheel, "OnDrag", new Vector2(x - previous.x, y - previous.y), x, y);
+			Console.WriteLine("drag to {0,3} deg: position.x {1:F3}, wheel angle {2:F1}", angle, wheel.position.x, AngleZ(wheel.target));
+		}
+		Touch(wheel, "OnPress", false, 100f, 150f);
+		Console.WriteLine("released: position.x {0:F3}, wheel angle {1:F1}", wheel.position.x, AngleZ(wheel.target));
+
+		Run(1f);
+		wheel.centerOnPress = true;
+		Touch(wheel, "OnPress", true, 300f, 60f);
+		Touch(wheel, "OnPress", false, 300f, 60f);
+		Touch(wheel, "OnPress", true, 300f, 60f);
+		Console.WriteLine("taps {0}, knob centred at {1}", wheel.tapCount, knob.transform.position);
+		Touch(wheel, "OnPress", false, 300f, 60f);
+		Run(2f);
+		Console.WriteLine("widgets faded, alpha {0}", knob.color.a);
+		wheel.Disable();
+		Console.WriteLine("disabled: wheel active {0}", wheel.gameObject.activeSelf);
 	}
 }
