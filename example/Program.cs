@@ -16,6 +16,7 @@ public static class Program
 		BrakeTest();
 		VolumesAndBoost();
 		Steering();
+		Bundles();
 	}
 
 	private static void Run(float seconds)
@@ -216,5 +217,22 @@ public static class Program
 		Console.WriteLine("widgets faded, alpha {0}", knob.color.a);
 		wheel.Disable();
 		Console.WriteLine("disabled: wheel active {0}", wheel.gameObject.activeSelf);
+	}
+
+	private static void Bundles()
+	{
+		Console.WriteLine("== Asset bundles");
+		PlayerLoop.NewLevel();
+		new GameObject("Manager").AddComponent<Manager>();
+		bool done = false;
+		AssetBundleManager.Load("placeholder", () => done = true);
+		for (int frame = 0; !done && frame < 100; frame++)
+		{
+			PlayerLoop.Frame(Step);
+		}
+		WWW www = AssetBundleManager.Get("placeholder");
+		Console.WriteLine("done called {0}; bundle {1}, error {2}", done, www.assetBundle != null, www.error ?? "none");
+		AssetBundleManager.Unload("placeholder");
+		Console.WriteLine("unloaded: still cached {0}", AssetBundleManager.bundles.ContainsKey("placeholder"));
 	}
 }

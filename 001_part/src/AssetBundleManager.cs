@@ -44,7 +44,7 @@ public class AssetBundleManager
 		Manager manager = UnityEngine.Object.FindObjectOfType(typeof(Manager)) as Manager;
 		if ((bool)manager)
 		{
-			manager.StartCoroutine(loadAssetBundle(prefab), null);
+			manager.StartCoroutine(loadAssetBundle(prefab), done);
 		}
 	}
 

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading.Tasks;
 using LitJson;
 
 namespace UnityEngine
@@ -69,29 +68,37 @@ namespace UnityEngine
 		}
 	}
 
-	// Reads a file:// url from disk in the background.
+	// Reads a file:// url from disk; it is done once read.
 	public class WWW : IDisposable
 	{
-		private readonly Task<byte[]> download;
+		private byte[] bytes;
 		private AssetBundle bundle;
 
 		public WWW(string url)
 		{
-			download = Task.Run(() => File.ReadAllBytes(new Uri(url).LocalPath));
+			try
+			{
+				bytes = File.ReadAllBytes(new Uri(url).LocalPath);
+			}
+			catch (Exception e)
+			{
+				error = e.Message;
+			}
+			isDone = true;
 		}
 
-		public bool isDone { get { return download.IsCompleted; } }
+		public bool isDone { get; private set; }
 
-		public string error { get { return download.IsFaulted ? download.Exception.InnerException.Message : null; } }
+		public string error { get; private set; }
 
 		public AssetBundle assetBundle
 		{
-			get { return download.IsCompletedSuccessfully ? bundle ?? (bundle = new AssetBundle()) : null; }
+			get { return bytes == null ? null : bundle ?? (bundle = new AssetBundle()); }
 		}
 
 		public void Dispose()
 		{
-			bundle = null;
+			bytes = null;
 		}
 	}
 
