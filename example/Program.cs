@@ -3,11 +3,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using EasyWeb;
 using UnityEngine;
 
 public static class Program
 {
-	private const float Step = 0.02f;
+	internal const float Step = 0.02f;
 
 	public static void Main(string[] args)
 	{
@@ -17,9 +22,13 @@ public static class Program
 		VolumesAndBoost();
 		Steering();
 		Bundles();
+		if (args.Length > 0)
+		{
+			Fetch(new Uri(args[0]));
+		}
 	}
 
-	private static void Run(float seconds)
+	internal static void Run(float seconds)
 	{
 		for (int frame = 0; frame < (int)MathF.Round(seconds / Step); frame++)
 		{
@@ -27,7 +36,7 @@ public static class Program
 		}
 	}
 
-	private static float AngleZ(Transform transform)
+	internal static float AngleZ(Transform transform)
 	{
 		Vector3 right = transform.TransformDirection(Vector3.right);
 		return Mathf.Atan2(right.y, right.x) * 57.29578f;
@@ -50,7 +59,7 @@ public static class Program
 	}
 
 	// A car as the drag strip holds it: the root with its driver, and a child whose child holds the collider.
-	private static AI4EdyVehiclePhysics Car(string model, float z)
+	internal static AI4EdyVehiclePhysics Car(string model, float z)
 	{
 		GameObject root = new GameObject(model);
 		root.transform.position = new Vector3(0f, 0f, z);
@@ -71,7 +80,7 @@ public static class Program
 		return driver;
 	}
 
-	private static AllCarsTests Gate(string name, float z)
+	internal static AllCarsTests Gate(string name, float z)
 	{
 		GameObject gate = new GameObject(name);
 		gate.transform.position = new Vector3(0f, 0f, z);
@@ -234,5 +243,49 @@ public static class Program
 		Console.WriteLine("done called {0}; bundle {1}, error {2}", done, www.assetBundle != null, www.error ?? "none");
 		AssetBundleManager.Unload("placeholder");
 		Console.WriteLine("unloaded: still cached {0}", AssetBundleManager.bundles.ContainsKey("placeholder"));
+	}
+
+	// Calls Update as a frame would until the step is over.
+	private static void UpdateUntil(TransportStream stream, Func<bool> over)
+	{
+		for (int frame = 0; frame < 1000 && !over(); frame++)
+		{
+			Thread.Sleep(10);
+			stream.Update();
+		}
+	}
+
+	private static void Fetch(Uri uri)
+	{
+		Console.WriteLine("== Fetch " + uri);
+		TransportStream stream = new TransportStream();
+		try
+		{
+			IPAddress address = null;
+			bool resolved = false;
+			stream.ResolveAsync(uri.Host, (c, s, a) => { address = a; resolved = true; }, (c, s) => resolved = true, null);
+			UpdateUntil(stream, () => resolved);
+			if (address == null)
+			{
+				Console.WriteLine("could not resolve " + uri.Host);
+				return;
+			}
+			using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			socket.Connect(address, uri.Port);
+			stream.Start(socket, uri);
+			StringBuilder response = new StringBuilder();
+			string closed = null;
+			byte[] request = Encoding.ASCII.GetBytes("GET " + uri.PathAndQuery + " HTTP/1.0\r\nHost: " + uri.Host + "\r\nConnection: close\r\n\r\n");
+			stream.WriteAsync(request, 0, request.Length, (c, s) => Console.WriteLine("request written"), (c, s) => Console.WriteLine("write failed"), null, null);
+			stream.ReadAsync((c, s, data) => response.Append(Encoding.UTF8.GetString(data)), (c, s) => Console.WriteLine("read until the server closed"), (c, s) => Console.WriteLine("read failed"), null, null);
+			stream.CloseAsync((c, s) => closed = "closed", (c, s) => closed = "close failed", null);
+			UpdateUntil(stream, () => closed != null);
+			Console.WriteLine(response);
+			Console.WriteLine(closed);
+		}
+		finally
+		{
+			stream.Dispose();
+		}
 	}
 }

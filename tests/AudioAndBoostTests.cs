@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using static Program;
 using Xunit;
 
 public class AudioAndBoostTests : Level

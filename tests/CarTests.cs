@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using LitJson;
 using UnityEngine;
+using static Program;
 using Xunit;
 
 public class CarTests : Level
@@ -15,33 +16,6 @@ public class CarTests : Level
 		{
 			Directory.Delete(LogFolder, true);
 		}
-	}
-
-	private static AI4EdyVehiclePhysics Car(string model, float z)
-	{
-		GameObject root = new GameObject(model);
-		root.transform.position = new Vector3(0f, 0f, z);
-		root.AddComponent<CarOwner>().CarModelName = model;
-		root.AddComponent<Rigidbody>();
-		AI4EdyVehiclePhysics driver = root.AddComponent<AI4EdyVehiclePhysics>();
-		root.AddComponent<FollowCone>().a4evp = driver;
-		GameObject body = new GameObject("body");
-		body.transform.parent = root.transform;
-		GameObject hit = new GameObject("hit");
-		hit.transform.parent = body.transform;
-		hit.transform.position = root.transform.position;
-		hit.AddComponent<BoxCollider>();
-		return driver;
-	}
-
-	private static AllCarsTests Gate(string name, float z)
-	{
-		GameObject gate = new GameObject(name);
-		gate.transform.position = new Vector3(0f, 0f, z);
-		BoxCollider box = gate.AddComponent<BoxCollider>();
-		box.isTrigger = true;
-		box.size = new Vector3(20f, 10f, 4f);
-		return gate.AddComponent<AllCarsTests>();
 	}
 
 	private static string Log(string prefix)

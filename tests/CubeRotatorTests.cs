@@ -1,4 +1,5 @@
 using UnityEngine;
+using static Program;
 using Xunit;
 
 public class CubeRotatorTests : Level

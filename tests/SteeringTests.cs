@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using static Program;
 using Xunit;
 
 public class SteeringTests : Level

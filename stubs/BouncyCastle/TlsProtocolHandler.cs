@@ -48,6 +48,12 @@ namespace Org.BouncyCastle.Crypto.Tls
 				this.verifyer = verifyer;
 			}
 
+			// The end of the connection ends the data, as many servers close without close_notify.
+			public override bool RequiresCloseNotify()
+			{
+				return false;
+			}
+
 			public override TlsAuthentication GetAuthentication()
 			{
 				return new Authentication(verifyer);
