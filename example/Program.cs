@@ -178,7 +178,7 @@ public static class Program
 	}
 
 	// As NGUI does: the touch position, then the message to the touched object.
-	private static void Touch(UISteering wheel, string message, object value, float x, float y)
+	internal static void Touch(UISteering wheel, string message, object value, float x, float y)
 	{
 		UICamera.lastTouchPosition = new Vector2(x, y);
 		wheel.gameObject.SendMessage(message, value);

@@ -30,24 +30,17 @@ public class SteeringTests : Level
 		Run(1f);
 	}
 
-	private void Touch(string message, object value, float x, float y)
-	{
-		UICamera.lastTouchPosition = new Vector2(x, y);
-		wheel.gameObject.SendMessage(message, value);
-		PlayerLoop.Frame(Step);
-	}
-
 	// Drags round the centre, from straight up, in steps of 10 degrees to the given angle.
 	private void DragRound(int to)
 	{
-		Touch("OnPress", true, 0f, 50f);
+		Touch(wheel, "OnPress", true, 0f, 50f);
 		for (int angle = 0; angle != to;)
 		{
 			angle += to > 0 ? 10 : -10;
 			float radians = angle * MathF.PI / 180f;
 			Vector2 previous = UICamera.lastTouchPosition;
 			Vector2 point = new Vector2(50f * MathF.Sin(radians), 50f * MathF.Cos(radians));
-			Touch("OnDrag", new Vector2(point.x - previous.x, point.y - previous.y), point.x, point.y);
+			Touch(wheel, "OnDrag", new Vector2(point.x - previous.x, point.y - previous.y), point.x, point.y);
 		}
 		Run(0.2f);
 	}
@@ -58,7 +51,7 @@ public class SteeringTests : Level
 		DragRound(90);
 		Assert.Equal(0.5f, wheel.position.x, 3);
 		Assert.Equal(-90f, AngleZ(wheel.target), 1);
-		Touch("OnPress", false, 0f, 50f);
+		Touch(wheel, "OnPress", false, 0f, 50f);
 		Assert.Equal(0f, wheel.position.x);
 		Assert.Equal(0f, AngleZ(wheel.target), 3);
 
@@ -75,15 +68,15 @@ public class SteeringTests : Level
 		wheel.doubleTapMessageTarget = receiver.gameObject;
 		wheel.doubleTabMethodeName = "Honk";
 		wheel.centerOnPress = true;
-		Touch("OnPress", true, 30f, 40f);
+		Touch(wheel, "OnPress", true, 30f, 40f);
 		Assert.Equal(new Vector3(30f, 40f, 0f), knob.transform.position);
-		Touch("OnPress", false, 30f, 40f);
+		Touch(wheel, "OnPress", false, 30f, 40f);
 		Run(wheel.doubleTapTimeWindow);
-		Touch("OnPress", true, 30f, 40f);
+		Touch(wheel, "OnPress", true, 30f, 40f);
 		Assert.Equal(0, receiver.taps);
 
-		Touch("OnPress", false, 30f, 40f);
-		Touch("OnPress", true, 30f, 40f);
+		Touch(wheel, "OnPress", false, 30f, 40f);
+		Touch(wheel, "OnPress", true, 30f, 40f);
 		Assert.Equal(1, receiver.taps);
 		Assert.Equal(1, wheel.tapCount);
 	}
@@ -91,10 +84,10 @@ public class SteeringTests : Level
 	[Fact]
 	public void WidgetsFadeOutAfterTheDelay()
 	{
-		Touch("OnPress", true, 0f, 50f);
+		Touch(wheel, "OnPress", true, 0f, 50f);
 		Run(0.2f);
 		Assert.Equal(1f, knob.color.a);
-		Touch("OnPress", false, 0f, 50f);
+		Touch(wheel, "OnPress", false, 0f, 50f);
 		Run(wheel.fadeOutDelay - 0.1f);
 		Assert.Equal(1f, knob.color.a);
 		Run(0.7f);
