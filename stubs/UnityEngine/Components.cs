@@ -19,8 +19,6 @@ namespace UnityEngine
 
 	public class AnimationState
 	{
-		public AnimationClip clip;
-		public string name;
 		public bool enabled;
 	}
 
@@ -35,7 +33,7 @@ namespace UnityEngine
 
 		public void AddClip(AnimationClip clip, string newName)
 		{
-			states[newName] = new AnimationState { clip = clip, name = newName };
+			states[newName] = new AnimationState();
 		}
 
 		public bool Play(string animation)

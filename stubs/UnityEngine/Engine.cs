@@ -68,7 +68,7 @@ namespace UnityEngine
 		}
 	}
 
-	// Reads a file:// url from disk; it is done once read.
+	// Reads a file:// url from disk at once.
 	public class WWW : IDisposable
 	{
 		private byte[] bytes;
@@ -84,10 +84,9 @@ namespace UnityEngine
 			{
 				error = e.Message;
 			}
-			isDone = true;
 		}
 
-		public bool isDone { get; private set; }
+		public bool isDone { get { return true; } }
 
 		public string error { get; private set; }
 
