@@ -36,6 +36,8 @@ public class AssetBundleTests : Level
 	public void AMissingFileEndsWithTheError()
 	{
 		Assert.True(LoadAndWait("missing"));
+		Assert.False(AssetBundleManager.bundles.ContainsKey("missing"));
 		Assert.NotNull(AssetBundleManager.Get("missing").error);
+		AssetBundleManager.bundles.Remove("missing");
 	}
 }

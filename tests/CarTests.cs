@@ -55,13 +55,16 @@ public class CarTests : Level
 
 		Assert.Equal(2, front.DrageRaceMode);
 		Assert.Equal(0, back.DrageRaceMode);
+		Assert.False(Directory.Exists(LogFolder));
+		Run(0.4f);
+		Assert.Equal(2, back.DrageRaceMode);
 		AllCarsTests.Trigger[] log = JsonMapper.ToObject<AllCarsTests.Trigger[]>(Log("20"));
 		Assert.Equal(new[] { "A", "B", "C" }, log.Select(t => t.TriggerName));
 		AllCarsTests.CarsTrigger[] gate = log[0].carsTriggers;
 		Assert.Equal(new[] { "Front", "Back" }, gate.Select(c => c.CarModelName));
 		Assert.True(gate[0].CarTime > 3f && gate[0].CarTime < gate[1].CarTime);
 		Assert.True(gate[0].CarSpeed > 90f && gate[0].CarSpeed < gate[1].CarSpeed);
-		Assert.Equal("Front", log[2].carsTriggers.Single().CarModelName);
+		Assert.Equal(new[] { "Front", "Back" }, log[2].carsTriggers.Select(c => c.CarModelName));
 		Assert.True(log[2].carsTriggers[0].CarSpeed > gate[0].CarSpeed);
 
 		AllCarsTests.CarsTrigger[] speed = log[1].carsTriggers;

@@ -78,12 +78,22 @@ public class TransportStreamTests
 		Assert.True(finished());
 	}
 
+	private static X509Certificate2 SelfSigned(RSA key)
+	{
+		CertificateRequest request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+		return request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+	}
+
 	// Writes a GET, reads until the server closes, and closes; returns what was read.
-	private static string RoundTrip(string scheme, LocalServer server, TransportStream stream)
+	private static string RoundTrip(string scheme, LocalServer server, TransportStream stream, ICertificateVerifyer verifyer = null)
 	{
 		using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 		socket.Connect(IPAddress.Loopback, server.Port);
 		stream.Start(socket, new Uri(scheme + "://127.0.0.1:" + server.Port + "/"));
+		if (verifyer != null)
+		{
+			typeof(TransportStream).GetField("certificateVerifyer_", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(stream, verifyer);
+		}
 		List<string> events = new List<string>();
 		StringBuilder read = new StringBuilder();
 		byte[] request = Encoding.ASCII.GetBytes("GET /page HTTP/1.0\r\n\r\n");
@@ -119,16 +129,38 @@ public class TransportStreamTests
 	public void HttpsRoundTripGivesTheServerCertificateToTheVerifyer()
 	{
 		using RSA key = RSA.Create(2048);
-		CertificateRequest request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-		using X509Certificate2 certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+		using X509Certificate2 certificate = SelfSigned(key);
 		RecordingVerifyer verifyer = new RecordingVerifyer();
 		TransportStream stream = new TransportStream();
-		typeof(TransportStream).GetField("certificateVerifyer_", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(stream, verifyer);
 		using LocalServer server = new LocalServer(certificate);
 		try
 		{
-			Assert.Equal("HTTP/1.0 200 OK\r\n\r\nanswer to GET /page HTTP/1.0", RoundTrip("https", server, stream));
+			Assert.Equal("HTTP/1.0 200 OK\r\n\r\nanswer to GET /page HTTP/1.0", RoundTrip("https", server, stream, verifyer));
 			Assert.Equal(certificate.RawData, verifyer.Given[0].GetEncoded());
+		}
+		finally
+		{
+			stream.Dispose();
+		}
+	}
+
+	[Fact]
+	public void HttpsRefusesACertificateThatNoTrustedRootSigned()
+	{
+		using RSA key = RSA.Create(2048);
+		using X509Certificate2 certificate = SelfSigned(key);
+		TransportStream stream = new TransportStream();
+		using LocalServer server = new LocalServer(certificate);
+		try
+		{
+			using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			socket.Connect(IPAddress.Loopback, server.Port);
+			stream.Start(socket, new Uri("https://localhost:" + server.Port + "/"));
+			List<string> events = new List<string>();
+			byte[] request = Encoding.ASCII.GetBytes("GET /page HTTP/1.0\r\n\r\n");
+			stream.WriteAsync(request, 0, request.Length, (c, s) => events.Add("written"), (c, s) => events.Add("write failed"), null, null);
+			UpdateUntil(stream, () => events.Count == 1);
+			Assert.Equal(new[] { "write failed" }, events);
 		}
 		finally
 		{

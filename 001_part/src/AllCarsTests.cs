@@ -175,9 +175,9 @@ public class AllCarsTests : MonoBehaviour
 			CarTime = (double)CurrentTime,
 			CarSpeed = (double)cSpeed
 		});
-		// Only the trigger marked last writes the file, and only once it has logged one fewer than
-		// all cars in the scene.
-		if (lastTrigger && carsTriggers.Count == CarsCount - 1)
+		// Only the trigger marked last writes the file, and only once it has logged all cars in the
+		// scene.
+		if (lastTrigger && carsTriggers.Count == CarsCount)
 		{
 			writeLogToJson();
 		}
@@ -228,7 +228,7 @@ public class AllCarsTests : MonoBehaviour
 	{
 		// Expects the hit collider to sit two levels below the car root that holds CarOwner and
 		// the rigidbody.
-		Transform transform = collision.transform.parent.parent;
+		Transform transform = collision.transform.parent?.parent;
 		if (transform == null)
 		{
 			return;

@@ -21,7 +21,7 @@ public class AssetBundleManager
 
 	/// <summary>
 	/// Caches one WWW per file name, so repeated calls share the same download until Unload removes
-	/// it.
+	/// it, or its load fails.
 	/// </summary>
 	public static WWW Get(string file)
 	{
@@ -66,6 +66,7 @@ public class AssetBundleManager
 		yield return w;
 		if (!string.IsNullOrEmpty(w.error))
 		{
+			bundles.Remove(obj);
 			yield break;
 		}
 	}

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 
 namespace EasyWeb
 {
@@ -391,13 +392,29 @@ namespace EasyWeb
         /// 证书认证对象
         /// </summary>
         /// <remarks>
-        /// 该对象用于对TSL基于证书认证,总是返回true表示只要SSL连接上了就是可信的
+        /// 该对象用于对TSL基于证书认证,证书链须能验证到系统信任的根证书,且证书须与连接的主机名相符
         /// </remarks>
         private class CertificateVerifyer : Org.BouncyCastle.Crypto.Tls.ICertificateVerifyer
         {
+            private string host_;
+
+            public CertificateVerifyer(string host)
+            {
+                host_ = host;
+            }
+
             public bool IsValid(Org.BouncyCastle.Asn1.X509.X509CertificateStructure[] certs)
             {
-                return true;
+                using (X509Chain chain = new X509Chain())
+                {
+                    chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                    for (int i = 1; i < certs.Length; i++)
+                    {
+                        chain.ChainPolicy.ExtraStore.Add(X509CertificateLoader.LoadCertificate(certs[i].GetEncoded()));
+                    }
+                    X509Certificate2 cert = X509CertificateLoader.LoadCertificate(certs[0].GetEncoded());
+                    return chain.Build(cert) && cert.MatchesHostname(host_);
+                }
             }
         }
 
@@ -440,7 +457,7 @@ namespace EasyWeb
             public Callback Fail;
         }
 
-        private Org.BouncyCastle.Crypto.Tls.ICertificateVerifyer certificateVerifyer_ = new CertificateVerifyer();
+        private Org.BouncyCastle.Crypto.Tls.ICertificateVerifyer certificateVerifyer_;
 
         private bool handshake_ = true;
         private bool tlsEnabled_;
@@ -552,6 +569,7 @@ namespace EasyWeb
             else if (uri.Scheme.Equals("https"))
             {
                 tlsEnabled_ = true;
+                certificateVerifyer_ = new CertificateVerifyer(uri.Host);
                 StartTls();
             }
         }
