@@ -84,12 +84,19 @@ public class TransportStreamTests
 		return request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
 	}
 
+	// Connects to the server and starts the stream on that socket for the given scheme and host.
+	private static Socket Connect(TransportStream stream, LocalServer server, string schemeAndHost)
+	{
+		Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+		socket.Connect(IPAddress.Loopback, server.Port);
+		stream.Start(socket, new Uri(schemeAndHost + ":" + server.Port + "/"));
+		return socket;
+	}
+
 	// Writes a GET, reads until the server closes, and closes; returns what was read.
 	private static string RoundTrip(string scheme, LocalServer server, TransportStream stream, ICertificateVerifyer verifyer = null)
 	{
-		using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-		socket.Connect(IPAddress.Loopback, server.Port);
-		stream.Start(socket, new Uri(scheme + "://127.0.0.1:" + server.Port + "/"));
+		using Socket socket = Connect(stream, server, scheme + "://127.0.0.1");
 		if (verifyer != null)
 		{
 			typeof(TransportStream).GetField("certificateVerifyer_", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(stream, verifyer);
@@ -153,9 +160,7 @@ public class TransportStreamTests
 		using LocalServer server = new LocalServer(certificate);
 		try
 		{
-			using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-			socket.Connect(IPAddress.Loopback, server.Port);
-			stream.Start(socket, new Uri("https://localhost:" + server.Port + "/"));
+			using Socket socket = Connect(stream, server, "https://localhost");
 			List<string> events = new List<string>();
 			byte[] request = Encoding.ASCII.GetBytes("GET /page HTTP/1.0\r\n\r\n");
 			stream.WriteAsync(request, 0, request.Length, (c, s) => events.Add("written"), (c, s) => events.Add("write failed"), null, null);
