@@ -8,17 +8,17 @@ public class AIDriversBehaviorsData : ScriptableObject
 
 	public static AIDriversBehaviorsData CreateInputData(AICarItem aiCar)
 	{
-		AIDriversBehaviorsData aIDriversBehaviorsData = ScriptableObject.CreateInstance(typeof(AIDriversBehaviorsData)) as AIDriversBehaviorsData;
-		aIDriversBehaviorsData.AIDriversList = aiCar.AIDriversList;
-		return aIDriversBehaviorsData;
+		AIDriversBehaviorsData data = ScriptableObject.CreateInstance(typeof(AIDriversBehaviorsData)) as AIDriversBehaviorsData;
+		data.AIDriversList = aiCar.AIDriversList;
+		return data;
 	}
 
 	private static string getCarName(AI4EdyVehiclePhysics car)
 	{
-		CarOwner component = car.GetComponent<CarOwner>();
-		if ((bool)component)
+		CarOwner carOwner = car.GetComponent<CarOwner>();
+		if (carOwner)
 		{
-			return component.CarModelName;
+			return carOwner.CarModelName;
 		}
 		return car.name;
 	}
@@ -27,17 +27,17 @@ public class AIDriversBehaviorsData : ScriptableObject
 	{
 		// Looks for a preset named after the car model, for example "AIInputData/GT3Drivers", and
 		// falls back to DefaultDrivers.
-		AIDriversBehaviorsData aIDriversBehaviorsData = Resources.Load("AIInputData/" + getCarName(aiCar) + "Drivers", typeof(AIDriversBehaviorsData)) as AIDriversBehaviorsData;
-		if (aIDriversBehaviorsData == null)
+		AIDriversBehaviorsData data = Resources.Load("AIInputData/" + getCarName(aiCar) + "Drivers", typeof(AIDriversBehaviorsData)) as AIDriversBehaviorsData;
+		if (data == null)
 		{
-			aIDriversBehaviorsData = (Resources.Load("AIInputData/DefaultDrivers", typeof(AIDriversBehaviorsData)) as AIDriversBehaviorsData);
+			data = Resources.Load("AIInputData/DefaultDrivers", typeof(AIDriversBehaviorsData)) as AIDriversBehaviorsData;
 		}
-		if ((bool)aIDriversBehaviorsData)
+		if (data)
 		{
 			// The asset is instantiated so the car gets a copy, and runtime edits do not change
 			// the loaded resource.
-			AIDriversBehaviorsData aIDriversBehaviorsData2 = UnityEngine.Object.Instantiate(aIDriversBehaviorsData) as AIDriversBehaviorsData;
-			aiCar.AI.AIDriversList = aIDriversBehaviorsData2.AIDriversList;
+			AIDriversBehaviorsData copy = UnityEngine.Object.Instantiate(data) as AIDriversBehaviorsData;
+			aiCar.AI.AIDriversList = copy.AIDriversList;
 			return true;
 		}
 		// Returns false only when neither the per-car preset nor the default preset exists.

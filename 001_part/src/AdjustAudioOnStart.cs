@@ -14,11 +14,10 @@ public class AdjustAudioOnStart : MonoBehaviour
 		float sfxVolume = WizardManager.Current.Profile.SFXVolume;
 		// Music and SFX controls take their own saved value. Any other audio type is left
 		// unchanged.
-		ControlAudioVolume[] array = UnityEngine.Object.FindObjectsOfType(typeof(ControlAudioVolume)) as ControlAudioVolume[];
-		if (array != null && array.Length > 0)
+		ControlAudioVolume[] controls = UnityEngine.Object.FindObjectsOfType(typeof(ControlAudioVolume)) as ControlAudioVolume[];
+		if (controls != null && controls.Length > 0)
 		{
-			ControlAudioVolume[] array2 = array;
-			foreach (ControlAudioVolume controlAudioVolume in array2)
+			foreach (ControlAudioVolume controlAudioVolume in controls)
 			{
 				if (controlAudioVolume.audioType == ControlAudioVolume.AudioType.Music)
 				{
@@ -30,11 +29,10 @@ public class AdjustAudioOnStart : MonoBehaviour
 				}
 			}
 		}
-		ControlAudioVolumeJava[] array3 = UnityEngine.Object.FindObjectsOfType(typeof(ControlAudioVolumeJava)) as ControlAudioVolumeJava[];
-		if (array3 != null && array3.Length > 0)
+		ControlAudioVolumeJava[] javaControls = UnityEngine.Object.FindObjectsOfType(typeof(ControlAudioVolumeJava)) as ControlAudioVolumeJava[];
+		if (javaControls != null && javaControls.Length > 0)
 		{
-			ControlAudioVolumeJava[] array4 = array3;
-			foreach (ControlAudioVolumeJava controlAudioVolumeJava in array4)
+			foreach (ControlAudioVolumeJava controlAudioVolumeJava in javaControls)
 			{
 				if (controlAudioVolumeJava.audioType == AudioTypeJava.Music)
 				{

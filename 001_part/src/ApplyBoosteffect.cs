@@ -4,9 +4,9 @@ public class ApplyBoosteffect : MonoBehaviour
 {
 	private Camera camera;
 
-	private float inPeroid;
+	private float inPeriod;
 
-	private float outPeroid;
+	private float outPeriod;
 
 	private float waitPeriod;
 
@@ -30,7 +30,7 @@ public class ApplyBoosteffect : MonoBehaviour
 	/// </summary>
 	public void Boost(Camera camera)
 	{
-		if ((bool)camera.animation)
+		if (camera.animation)
 		{
 			AnimationState animationState = camera.animation["NosEffect"];
 			if (animationState != null)
@@ -46,7 +46,7 @@ public class ApplyBoosteffect : MonoBehaviour
 	/// </summary>
 	public void Booststop()
 	{
-		if ((bool)camera.animation)
+		if (camera.animation)
 		{
 			AnimationState animationState = camera.animation["NosEffect"];
 			if (animationState != null)
