@@ -10,13 +10,13 @@ public class AssetBundleManager
 
 	public static string GetPath(string file)
 	{
-		string text = GetPlatform();
-		string text2 = Path.Combine(Application.streamingAssetsPath, file + "_" + text.ToLower() + ".assetbundle");
-		if (Application.platform != RuntimePlatform.OSXWebPlayer && Application.platform != RuntimePlatform.WindowsWebPlayer && !text2.Contains("://"))
+		string platform = GetPlatform();
+		string path = Path.Combine(Application.streamingAssetsPath, file + "_" + platform.ToLower() + ".assetbundle");
+		if (Application.platform != RuntimePlatform.OSXWebPlayer && Application.platform != RuntimePlatform.WindowsWebPlayer && !path.Contains("://"))
 		{
-			text2 = "file://" + text2;
+			path = "file://" + path;
 		}
-		return text2;
+		return path;
 	}
 
 	/// <summary>
@@ -34,15 +34,15 @@ public class AssetBundleManager
 		{
 			Debug.Log("Loading " + path + " ...");
 		}
-		WWW wWW = new WWW(path);
-		bundles[file] = wWW;
-		return wWW;
+		WWW www = new WWW(path);
+		bundles[file] = www;
+		return www;
 	}
 
 	public static void Load(string prefab, Action done = null)
 	{
 		Manager manager = UnityEngine.Object.FindObjectOfType(typeof(Manager)) as Manager;
-		if ((bool)manager)
+		if (manager)
 		{
 			manager.StartCoroutine(loadAssetBundle(prefab), done);
 		}
@@ -60,25 +60,25 @@ public class AssetBundleManager
 		}
 	}
 
-	public static IEnumerator loadAssetBundle(string obj)
+	public static IEnumerator loadAssetBundle(string file)
 	{
-		WWW w = Get(obj);
+		WWW w = Get(file);
 		yield return w;
 		if (!string.IsNullOrEmpty(w.error))
 		{
-			bundles.Remove(obj);
+			bundles.Remove(file);
 			yield break;
 		}
 	}
 
 	public static string GetPlatform()
 	{
-		string text = Application.platform.ToString();
+		string platform = Application.platform.ToString();
 		// Editor runs load the Android bundles.
-		if (text.Contains("Editor"))
+		if (platform.Contains("Editor"))
 		{
-			text = "Android";
+			platform = "Android";
 		}
-		return text.ToLower();
+		return platform.ToLower();
 	}
 }
