@@ -65,11 +65,11 @@ public class AllCarsTests : MonoBehaviour
 		// the collider is removed.
 		if (Trigger100KM)
 		{
-			UnityEngine.Object.Destroy(base.collider);
+			UnityEngine.Object.Destroy(collider);
 		}
 		if (ApplyBrakeON > 0f)
 		{
-			UnityEngine.Object.Destroy(base.collider);
+			UnityEngine.Object.Destroy(collider);
 		}
 	}
 
@@ -81,11 +81,11 @@ public class AllCarsTests : MonoBehaviour
 			// then Update returns early.
 			if (allCars == null)
 			{
-				CarOwner[] array = UnityEngine.Object.FindObjectsOfType(typeof(CarOwner)) as CarOwner[];
-				if (array.Length > 0)
+				CarOwner[] cars = UnityEngine.Object.FindObjectsOfType(typeof(CarOwner)) as CarOwner[];
+				if (cars.Length > 0)
 				{
 					allCars = new List<CarOwner>();
-					serverUtiles.AddRange(allCars, array);
+					serverUtiles.AddRange(allCars, cars);
 				}
 			}
 			if (allCars == null)
@@ -97,12 +97,12 @@ public class AllCarsTests : MonoBehaviour
 				CarOwner carOwner = allCars[i];
 				// Forward speed in km/h: the velocity component along the car's facing times 3.6.
 				// Reversing gives a negative value.
-				float num = Vector3.Dot(carOwner.rigidbody.velocity, carOwner.transform.forward) * 3.6f;
+				float speed = Vector3.Dot(carOwner.rigidbody.velocity, carOwner.transform.forward) * 3.6f;
 				// Each car is logged once and then removed from the list. The index is stepped
 				// back so the next car is not skipped.
-				if (num >= Speedlimit)
+				if (speed >= Speedlimit)
 				{
-					LogCarTrigger(name, carOwner.CarModelName, carOwner.CarReadableName, num);
+					LogCarTrigger(name, carOwner.CarModelName, carOwner.CarReadableName, speed);
 					allCars.RemoveAt(i);
 					i--;
 				}
@@ -112,11 +112,11 @@ public class AllCarsTests : MonoBehaviour
 		{
 			if (allCars == null)
 			{
-				CarOwner[] array2 = UnityEngine.Object.FindObjectsOfType(typeof(CarOwner)) as CarOwner[];
-				if (array2.Length > 0)
+				CarOwner[] cars = UnityEngine.Object.FindObjectsOfType(typeof(CarOwner)) as CarOwner[];
+				if (cars.Length > 0)
 				{
 					allCars = new List<CarOwner>();
-					serverUtiles.AddRange(allCars, array2);
+					serverUtiles.AddRange(allCars, cars);
 				}
 			}
 			if (allCars == null)
@@ -125,22 +125,22 @@ public class AllCarsTests : MonoBehaviour
 			}
 			for (int j = 0; j < allCars.Count; j++)
 			{
-				CarOwner carOwner2 = allCars[j];
-				float num2 = Vector3.Dot(carOwner2.rigidbody.velocity, carOwner2.transform.forward) * 3.6f;
+				CarOwner carOwner = allCars[j];
+				float speed = Vector3.Dot(carOwner.rigidbody.velocity, carOwner.transform.forward) * 3.6f;
 				// When a car reaches ApplyBrakeON km/h it is switched to stop mode, and its
 				// position is stored as the brake start.
-				if (num2 >= ApplyBrakeON)
+				if (speed >= ApplyBrakeON)
 				{
-					ApplyCarBreak(carOwner2.transform);
+					ApplyCarBrake(carOwner.transform);
 					CarBrakes.Add(new CarBrake
 					{
-						CarModelName = carOwner2.CarModelName,
-						CarReadableName = carOwner2.CarReadableName,
-						CarTrans = carOwner2.transform,
-						BrakePosition = carOwner2.transform.position,
+						CarModelName = carOwner.CarModelName,
+						CarReadableName = carOwner.CarReadableName,
+						CarTrans = carOwner.transform,
+						BrakePosition = carOwner.transform.position,
 						StopPosition = Vector3.zero
 					});
-					LogCarTrigger(name, carOwner2.CarModelName, carOwner2.CarReadableName, num2);
+					LogCarTrigger(name, carOwner.CarModelName, carOwner.CarReadableName, speed);
 					allCars.RemoveAt(j);
 					j--;
 				}
@@ -149,12 +149,12 @@ public class AllCarsTests : MonoBehaviour
 			{
 				// A zero StopPosition means the car is still rolling. Once it is set, that car's
 				// distance is final.
-				if (!(CarBrakes[k].StopPosition != Vector3.zero))
+				if (CarBrakes[k].StopPosition == Vector3.zero)
 				{
-					float num3 = Vector3.Dot(CarBrakes[k].CarTrans.rigidbody.velocity, CarBrakes[k].CarTrans.forward) * 3.6f;
+					float speed = Vector3.Dot(CarBrakes[k].CarTrans.rigidbody.velocity, CarBrakes[k].CarTrans.forward) * 3.6f;
 					// Below 1 km/h the car counts as stopped. The distance is straight-line, from
 					// the brake point to that position.
-					if (num3 < 1f)
+					if (speed < 1f)
 					{
 						CarBrakes[k].StopPosition = CarBrakes[k].CarTrans.position;
 						CarBrakes[k].BrakeDistance = Vector3.Distance(CarBrakes[k].BrakePosition, CarBrakes[k].StopPosition);
@@ -165,15 +165,15 @@ public class AllCarsTests : MonoBehaviour
 		}
 	}
 
-	private void LogCarTrigger(string CarId, string CarName, string carReadableName, float cSpeed)
+	private void LogCarTrigger(string triggerName, string carModelName, string carReadableName, float speed)
 	{
 		carsTriggers.Add(new CarsTrigger
 		{
-			CarIndex = CarId,
-			CarModelName = CarName,
+			CarIndex = triggerName,
+			CarModelName = carModelName,
 			CarReadableName = carReadableName,
-			CarTime = (double)CurrentTime,
-			CarSpeed = (double)cSpeed
+			CarTime = CurrentTime,
+			CarSpeed = speed
 		});
 		// Only the trigger marked last writes the file, and only once it has logged all cars in the
 		// scene.
@@ -185,20 +185,20 @@ public class AllCarsTests : MonoBehaviour
 
 	private void writeLogToJson()
 	{
-		List<AllCarsTests> list = new List<AllCarsTests>();
-		serverUtiles.AddRange(list, UnityEngine.Object.FindObjectsOfType(typeof(AllCarsTests)) as AllCarsTests[]);
+		List<AllCarsTests> triggers = new List<AllCarsTests>();
+		serverUtiles.AddRange(triggers, UnityEngine.Object.FindObjectsOfType(typeof(AllCarsTests)) as AllCarsTests[]);
 		// Sorted by object name so the trigger order in the JSON stays the same between runs.
-		list.Sort((AllCarsTests x, AllCarsTests y) => x.name.CompareTo(y.name));
-		Trigger[] array = new Trigger[list.Count];
-		for (int i = 0; i < array.Length; i++)
+		triggers.Sort((x, y) => x.name.CompareTo(y.name));
+		Trigger[] log = new Trigger[triggers.Count];
+		for (int i = 0; i < log.Length; i++)
 		{
-			array[i] = new Trigger
+			log[i] = new Trigger
 			{
-				TriggerName = list[i].name,
-				carsTriggers = list[i].carsTriggers.ToArray()
+				TriggerName = triggers[i].name,
+				carsTriggers = triggers[i].carsTriggers.ToArray()
 			};
 		}
-		string json = JsonMapper.ToJson(array);
+		string json = JsonMapper.ToJson(log);
 		string path = Application.dataPath + "/.CarsData";
 		if (!Directory.Exists(path))
 		{
@@ -206,9 +206,9 @@ public class AllCarsTests : MonoBehaviour
 		}
 		// The file is named by local time to the second, so two writes in the same second
 		// overwrite each other.
-		string text = path + "/" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".txt";
-		File.WriteAllText(text, json);
-		Debug.Log("Cars JSON data written to (" + text + ").");
+		string file = path + "/" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".txt";
+		File.WriteAllText(file, json);
+		Debug.Log("Cars JSON data written to (" + file + ").");
 	}
 
 	private void writeBrakeLogToJson()
@@ -219,50 +219,50 @@ public class AllCarsTests : MonoBehaviour
 		{
 			Directory.CreateDirectory(path);
 		}
-		string text = path + "/" + DateTime.Now.ToString("Brake yyyy-MM-dd_HH-mm-ss") + ".txt";
-		File.WriteAllText(text, json);
-		Debug.Log("Cars JSON data written to (" + text + ").");
+		string file = path + "/" + DateTime.Now.ToString("Brake yyyy-MM-dd_HH-mm-ss") + ".txt";
+		File.WriteAllText(file, json);
+		Debug.Log("Cars JSON data written to (" + file + ").");
 	}
 
 	private void OnTriggerEnter(Collider collision)
 	{
 		// Expects the hit collider to sit two levels below the car root that holds CarOwner and
 		// the rigidbody.
-		Transform transform = collision.transform.parent?.parent;
-		if (transform == null)
+		Transform car = collision.transform.parent?.parent;
+		if (car == null)
 		{
 			return;
 		}
-		CarOwner carOwner = transform.GetComponent<CarOwner>();
-		if (!(carOwner == null))
+		CarOwner carOwner = car.GetComponent<CarOwner>();
+		if (carOwner != null)
 		{
-			float speed = Vector3.Dot(transform.rigidbody.velocity, transform.transform.forward) * 3.6f;
+			float speed = Vector3.Dot(car.rigidbody.velocity, car.forward) * 3.6f;
 			LogCarTrigger(name, carOwner.CarModelName, carOwner.CarReadableName, speed);
-			// At the final trigger the car is switched into stop mode, the same as ApplyCarBreak.
+			// At the final trigger the car is switched into stop mode, the same as ApplyCarBrake.
 			if (lastTrigger)
 			{
-				FollowCone component = transform.GetComponent<FollowCone>();
-				if (!(component == null) && !(component.a4evp == null))
+				FollowCone followCone = car.GetComponent<FollowCone>();
+				if (followCone != null && followCone.a4evp != null)
 				{
-					component.a4evp.DrageRaceMode = 2;
+					followCone.a4evp.DrageRaceMode = 2;
 				}
 			}
 		}
 	}
 
-	private void ApplyCarBreak(Transform car)
+	private void ApplyCarBrake(Transform car)
 	{
 		if (car == null)
 		{
 			return;
 		}
 		CarOwner carOwner = car.GetComponent<CarOwner>();
-		if (!(carOwner == null))
+		if (carOwner != null)
 		{
-			FollowCone component = car.GetComponent<FollowCone>();
-			if (!(component == null) && !(component.a4evp == null))
+			FollowCone followCone = car.GetComponent<FollowCone>();
+			if (followCone != null && followCone.a4evp != null)
 			{
-				component.a4evp.DrageRaceMode = 2;
+				followCone.a4evp.DrageRaceMode = 2;
 			}
 		}
 	}
