@@ -41,13 +41,12 @@ public class UISteering : MonoBehaviour
 	private IEnumerator fadeOutJoystick()
 	{
 		yield return new WaitForSeconds(fadeOutDelay);
-		UIWidget[] array = widgetsToFade;
-		foreach (UIWidget l in array)
+		foreach (UIWidget widget in widgetsToFade)
 		{
-			Color lastColor = l.color;
+			Color lastColor = widget.color;
 			Color newColor = lastColor;
 			newColor.a = fadeOutAlpha;
-			TweenColor.Begin(l.gameObject, 0.5f, newColor).method = UITweener.Method.EaseOut;
+			TweenColor.Begin(widget.gameObject, 0.5f, newColor).method = UITweener.Method.EaseOut;
 		}
 	}
 
@@ -79,22 +78,19 @@ public class UISteering : MonoBehaviour
 				}
 				lastTapTime = Time.time;
 				Ray ray = UICamera.currentCamera.ScreenPointToRay(UICamera.lastTouchPosition);
-				float d = 0f;
-				Vector3 pointWorldCamscreen = ray.GetPoint(d);
+				Vector3 pointWorldCamscreen = ray.GetPoint(0f);
 				// The z value is dropped so the widgets move only in the UI plane.
 				pointWorldCamscreen.z = 0f;
 				if (centerOnPress)
 				{
 					userInitTouchPos = pointWorldCamscreen;
-					UIWidget[] array = widgetsToFade;
-					foreach (UIWidget uIWidget in array)
+					foreach (UIWidget widget in widgetsToFade)
 					{
-						TweenColor.Begin(uIWidget.gameObject, 0.1f, Color.white).method = UITweener.Method.EaseIn;
+						TweenColor.Begin(widget.gameObject, 0.1f, Color.white).method = UITweener.Method.EaseIn;
 					}
-					Transform[] array2 = widgetsToCenter;
-					foreach (Transform transform in array2)
+					foreach (Transform widget in widgetsToCenter)
 					{
-						transform.position = userInitTouchPos;
+						widget.position = userInitTouchPos;
 					}
 				}
 				else
@@ -107,10 +103,9 @@ public class UISteering : MonoBehaviour
 					{
 						userInitTouchPos = pointWorldCamscreen;
 					}
-					UIWidget[] array3 = widgetsToFade;
-					foreach (UIWidget uIWidget2 in array3)
+					foreach (UIWidget widget in widgetsToFade)
 					{
-						TweenColor.Begin(uIWidget2.gameObject, 0.1f, Color.white).method = UITweener.Method.EaseIn;
+						TweenColor.Begin(widget.gameObject, 0.1f, Color.white).method = UITweener.Method.EaseIn;
 					}
 					// Primes the reference angle from the press point without rotating the wheel,
 					// except in mode 2, which snaps to it.
@@ -127,49 +122,47 @@ public class UISteering : MonoBehaviour
 	private void OnDrag(Vector2 delta)
 	{
 		Ray ray = UICamera.currentCamera.ScreenPointToRay(UICamera.lastTouchPosition);
-		float d = 0f;
-		Vector3 point = ray.GetPoint(d);
-		Vector3 b = point - userInitTouchPos;
-		if (b.x != 0f || b.y != 0f)
+		Vector3 point = ray.GetPoint(0f);
+		Vector3 offset = point - userInitTouchPos;
+		if (offset.x != 0f || offset.y != 0f)
 		{
-			b = target.InverseTransformDirection(b);
-			b.Scale(scale);
-			b = target.TransformDirection(b);
-			b.z = 0f;
+			offset = target.InverseTransformDirection(offset);
+			offset.Scale(scale);
+			offset = target.TransformDirection(offset);
+			offset.z = 0f;
 		}
 		point.z = 0f;
-		Vector3 lhs = point - target.position;
+		Vector3 fromCenter = point - target.position;
 		// Angle of the touch around the wheel centre, in degrees, measured clockwise from straight
 		// up (Atan2 of x over y). A touch directly right of centre gives 90.
-		float num = Mathf.Atan2(lhs.x, lhs.y) * 180f / (float)Math.PI;
+		float angle = Mathf.Atan2(fromCenter.x, fromCenter.y) * 180f / (float)Math.PI;
 		// A zero delta comes only from OnPress. It resets the reference angle so the first drag
 		// step adds no jump.
 		if (delta == Vector2.zero)
 		{
-			oldTempAngle = num;
+			oldTempAngle = angle;
 			if (selModeInt == 2)
 			{
-				tempAngle = num;
+				tempAngle = angle;
 			}
 		}
-		else if (Mathf.Abs(num - oldTempAngle) >= 30f)
+		else if (Mathf.Abs(angle - oldTempAngle) >= 30f)
 		{
 			if (selModeInt == 1 || selModeInt == 2)
 			{
-				oldTempAngle = num;
+				oldTempAngle = angle;
 			}
 			return;
 		}
 		if (selModeInt == 0)
 		{
-			tempAngle = num;
+			tempAngle = angle;
 		}
 		else if (selModeInt == 1 || selModeInt == 2)
 		{
-			float value = tempAngle + (num - oldTempAngle);
-			tempAngle = Mathf.Clamp(value, -180f, 180f);
+			tempAngle = Mathf.Clamp(tempAngle + (angle - oldTempAngle), -180f, 180f);
 		}
-		oldTempAngle = num;
+		oldTempAngle = angle;
 		Vector3 position = target.position;
 		position.z = 0f;
 		target.position = position;
@@ -198,7 +191,7 @@ public class UISteering : MonoBehaviour
 		position = Vector2.zero;
 		tempAngle = 0f;
 		target.rotation = Quaternion.Euler(Vector3.zero);
-		if (base.gameObject.activeSelf)
+		if (gameObject.activeSelf)
 		{
 			StartCoroutine(fadeOutJoystick());
 		}
@@ -206,7 +199,7 @@ public class UISteering : MonoBehaviour
 
 	public void Disable()
 	{
-		base.gameObject.SetActive(value: false);
+		gameObject.SetActive(false);
 		// The flag is static, so clearing it here affects every UISteering instance.
 		enumeratedSteerings = false;
 	}
