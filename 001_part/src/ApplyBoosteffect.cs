@@ -17,7 +17,7 @@ public class ApplyBoosteffect : MonoBehaviour
 	private void Awake()
 	{
 		// Disabled at start so Update does not run. Boost is called directly.
-		base.enabled = false;
+		enabled = false;
 	}
 
 	private void Update()

@@ -12,6 +12,6 @@ public class ControlAudioVolumeJava : MonoBehaviour
 
 	public void SetVolume(float volume)
 	{
-		base.audio.volume = volume;
+		audio.volume = volume;
 	}
 }

@@ -739,7 +739,7 @@ namespace EasyWeb
 
         private void ResolveComplete(TaskControl control, object state)
         {
-            ResolveState resolveState = state as ResolveState; ;
+            ResolveState resolveState = state as ResolveState;
             if (resolveState.Failed)
             {
                 if (resolveState.Fail != null)
@@ -802,7 +802,7 @@ namespace EasyWeb
                     int size = request.Stream.Read(data, 0, data.Length);
                     socketStreamRaw_.Write(data, 0, size);
                 }
-                control.Progress = 1 + 0;
+                control.Progress = 1;
             }
             catch (Exception ex)
             {
@@ -1080,7 +1080,7 @@ namespace EasyWeb
                     int size = request.Stream.Read(data, 0, data.Length);
                     protocolHandler_.Stream.Write(data, 0, size);
                 }
-                control.Progress = 1 + 0;
+                control.Progress = 1;
             }
             catch (Exception)
             {
