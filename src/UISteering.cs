@@ -52,7 +52,7 @@ public class UISteering : MonoBehaviour
 
 	public void OnPress(bool pressed)
 	{
-		if (!(target == null))
+		if (target != null)
 		{
 			if (pressed)
 			{
